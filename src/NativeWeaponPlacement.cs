@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using HarmonyLib;
 using Landfall.TABS;
 using UnityEngine;
+using GameState = Landfall.TABS.GameState;
 
 internal sealed class NativeWeaponPlacement {
     private readonly Unit unit; private readonly Transform root, head, chest, hip;
