@@ -19,16 +19,15 @@ internal static class UmaVoiceRuntime
     /// </summary>
     internal static void Install(string root, DatabaseID[] ids, string[] files, string[] voices)
     {
-        var loaded = new Dictionary<DatabaseID, AudioClip>();
+        clips = new Dictionary<DatabaseID, AudioClip>();
         for (int i = 0; i < ids.Length; i++)
         {
             string name = voices[i] ?? Path.GetFileNameWithoutExtension(files[i]);
             string path = Path.Combine(Path.Combine(root, "voices"), name + ".wav");
             if (!File.Exists(path)) continue;
-            loaded[ids[i]] = Read(path, name);
+            clips[ids[i]] = Read(path, name);
         }
-        clips = loaded;
-        Debug.Log("UMA_VOICE_READY " + loaded.Count);
+        Debug.Log("UMA_VOICE_READY " + clips.Count);
     }
 
     /// <summary>
