@@ -92,7 +92,7 @@ namespace UnityEngine
             return norm > 0f ? new Quaternion(-q.x / norm, -q.y / norm, -q.z / norm, q.w / norm) : identity;
         }
 
-        public static Quaternion AngleAxis(float degrees, Vector3 axis)
+        private static Quaternion AngleAxis(float degrees, Vector3 axis)
         {
             Vector3 unit = axis.normalized;
             if (unit.sqrMagnitude == 0f) return identity;
@@ -117,7 +117,7 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
 
-        public static float Angle(Quaternion a, Quaternion b)
+        private static float Angle(Quaternion a, Quaternion b)
         {
             float dot = Math.Min(1f, Math.Abs(Dot(a, b)));
             return (float)(2.0 * Math.Acos(dot) * 180.0 / Math.PI);
@@ -159,37 +159,17 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// 16 floats; the indexer is column-major: index = row + column * 4.
+    /// 16 floats; the indexer is column-major: index = row + column * 4. The array is made on the
+    /// first write, so a copy taken before writing does not share it.
     /// </summary>
     public struct Matrix4x4
     {
-        private float value0, value1, value2, value3, value4, value5, value6, value7,
-            value8, value9, value10, value11, value12, value13, value14, value15;
+        private float[] values;
 
         public float this[int index]
         {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return value0; case 1: return value1; case 2: return value2; case 3: return value3;
-                    case 4: return value4; case 5: return value5; case 6: return value6; case 7: return value7;
-                    case 8: return value8; case 9: return value9; case 10: return value10; case 11: return value11;
-                    case 12: return value12; case 13: return value13; case 14: return value14; case 15: return value15;
-                    default: throw new IndexOutOfRangeException("Matrix4x4 index " + index);
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: value0 = value; break; case 1: value1 = value; break; case 2: value2 = value; break; case 3: value3 = value; break;
-                    case 4: value4 = value; break; case 5: value5 = value; break; case 6: value6 = value; break; case 7: value7 = value; break;
-                    case 8: value8 = value; break; case 9: value9 = value; break; case 10: value10 = value; break; case 11: value11 = value; break;
-                    case 12: value12 = value; break; case 13: value13 = value; break; case 14: value14 = value; break; case 15: value15 = value; break;
-                    default: throw new IndexOutOfRangeException("Matrix4x4 index " + index);
-                }
-            }
+            get { return values == null ? 0f : values[index]; }
+            set { (values ?? (values = new float[16]))[index] = value; }
         }
     }
 

@@ -167,17 +167,13 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         private float[] data;
+        private int channels;
 
         private AudioClip() { }
 
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            if (lengthSamples <= 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+            return new AudioClip { name = name, channels = channels, data = new float[lengthSamples * channels] };
         }
 
         /// <summary>
@@ -185,8 +181,9 @@ namespace UnityEngine
         /// </summary>
         public bool SetData(float[] data, int offsetSamples)
         {
-            if (data == null || offsetSamples < 0 || offsetSamples >= samples) return false;
-            Array.Copy(data, 0, this.data, offsetSamples * channels, Math.Min(data.Length, this.data.Length - offsetSamples * channels));
+            int start = offsetSamples * channels;
+            if (data == null || start < 0 || start >= this.data.Length) return false;
+            Array.Copy(data, 0, this.data, start, Math.Min(data.Length, this.data.Length - start));
             return true;
         }
     }
