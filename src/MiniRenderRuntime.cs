@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -13,6 +12,8 @@ internal static class MiniRenderRuntime
     internal static Shader Custom;
     // Held so the bundles stay loaded, which keeps their shaders findable.
     private static AssetBundle reference, custom;
+
+    private static bool Available(string name) => Shader.Find(name) != null;
 
     internal static void Configure(string root)
     {
@@ -29,9 +30,8 @@ internal static class MiniRenderRuntime
     {
         string bundle = Path.Combine(root, ShaderPackagePolicy.Reference(Repacked));
         if (reference == null && File.Exists(bundle)) reference = AssetBundle.LoadFromFile(bundle);
-        Func<string, bool> available = n => Shader.Find(n) != null;
-        string text = "opaque=" + (ShaderSelection.Choose(false, available) ?? "none") + "\n" +
-            "transparent=" + (ShaderSelection.Choose(true, available) ?? "none") + "\n";
+        string text = "opaque=" + (ShaderSelection.Choose(false, Available) ?? "none") + "\n" +
+            "transparent=" + (ShaderSelection.Choose(true, Available) ?? "none") + "\n";
         File.WriteAllText(Path.Combine(root, ShaderPackagePolicy.Marker(Repacked)), text);
         Debug.Log("UMA_SHADER_PROBE " + text.Replace("\n", " ").Trim());
     }
@@ -46,7 +46,7 @@ internal static class MiniRenderRuntime
     internal static Shader Pick(bool transparent)
     {
         if (Custom != null) return Custom;
-        string name = ShaderSelection.Choose(transparent, n => Shader.Find(n) != null);
+        string name = ShaderSelection.Choose(transparent, Available);
         return name == null ? null : Shader.Find(name);
     }
 }
