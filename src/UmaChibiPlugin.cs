@@ -175,13 +175,13 @@ public sealed class UmaChibiPlugin : BaseUnityPlugin
         // Keys missing from the English table translate to themselves.
         Func<string, string> translate = n => english.ContainsKey(n) ? english[n] : n;
         // Matches the base by internal key first, then by English name, skipping sub-units.
-        // Take(2) with SingleOrDefault yields null when two units share a name, so an ambiguous
-        // base is skipped instead of throwing.
+        // Take(2) keeps the unit only when it is the one match: two units sharing a name yield null,
+        // so an ambiguous base is skipped instead of throwing.
         Func<UmaRoster.Entry, UnitBlueprint> find = e =>
             units.FirstOrDefault(u => string.Equals(u.Entity.Name, e.BaseKey, StringComparison.OrdinalIgnoreCase)) ??
-            units.Where(u => !u.Entity.Name.StartsWith("UNIT_SUBUNITS_", StringComparison.OrdinalIgnoreCase) &&
+            (units.Where(u => !u.Entity.Name.StartsWith("UNIT_SUBUNITS_", StringComparison.OrdinalIgnoreCase) &&
                     string.Equals(translate(u.Entity.Name), e.BaseName, StringComparison.OrdinalIgnoreCase))
-                .Take(2).ToArray().SingleOrDefault();
+                .Take(2).ToArray() is UnitBlueprint[] matches && matches.Length == 1 ? matches[0] : null);
 
         UmaRoster.Entry[] entries = UmaRoster.Entries
             .Where(e => find(e) != null && File.Exists(Path.Combine(root, e.File))).ToArray();

@@ -23,21 +23,26 @@ public sealed class JobTests
         }
     }
 
-    [Fact]
-    public void Registration_AddsTheFactionAfterTheExistingOnes()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Registration_AddsTheFactionAfterTheExistingOnes(bool twoArchers)
     {
         using (var w = new World())
         {
+            // A key missing from the English table translates to itself: a second "Archer".
+            if (twoArchers) w.Base(1004, "Archer", "Bow");
             UnitBlueprint boxer = w.Bases[0];
             boxer.healthMultiplier = 1.5f;
             boxer.m_props = new[] { new GameObject("Hat") };
             typeof(UnitBlueprint).GetField("m_isSecret", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(boxer, true);
             Faction f = w.Register();
-            Assert.Contains("UMA_FACTION_REGISTERED: Boxer -> Tokai Teio; Squire -> Mejiro McQueen; Archer -> Special Week", w.Log);
+            Assert.Contains("UMA_FACTION_REGISTERED: Boxer -> Tokai Teio; Squire -> Mejiro McQueen" + (twoArchers ? "\n" : "; Archer -> Special Week\n"), w.Log);
+            Assert.Equal(twoArchers, w.Log.Contains("UMA_ROSTER_SKIPPED Special Week base=Archer baseFound=False modelFound=True"));
             Assert.Equal(new DatabaseID(0, 196260100), f.Entity.GUID);
             Assert.Equal(1, f.index);
-            Assert.Equal(new[] { "Tokai Teio", "Mejiro McQueen", "Special Week" }, f.Units.Select(u => u.Entity.Name));
-            Assert.Equal(new[] { 196260101, 196260102, 196260103 }, f.Units.Select(u => u.Entity.GUID.ID));
+            Assert.Equal(new[] { "Tokai Teio", "Mejiro McQueen", "Special Week" }.Take(twoArchers ? 2 : 3), f.Units.Select(u => u.Entity.Name));
+            Assert.Equal(new[] { 196260101, 196260102, 196260103 }.Take(twoArchers ? 2 : 3), f.Units.Select(u => u.Entity.GUID.ID));
             foreach (UnitBlueprint u in f.Units)
             {
                 Assert.Empty(u.m_props);
