@@ -30,6 +30,9 @@ internal sealed class UmaVisualDriver : MonoBehaviour
     private Quaternion[] anchorRotations;
     private SecondaryCollision collision;
     private NativeWeaponPlacement placement;
+    // The held weapons' colliders, searched again only when the held pair changes.
+    private Holdable clearedLeft, clearedRight;
+    private Collider[] weapons = new Collider[0];
 
     /// <summary>
     /// Throws on any failure, after removing what it built, so the unit keeps its own look.
@@ -143,8 +146,13 @@ internal sealed class UmaVisualDriver : MonoBehaviour
         }
         Camera view = Camera.main;
         collision.Update(view == null ? 0f : Vector3.Distance(view.transform.position, root.position));
-        Collider[] weapons = new[] { left, right }.Where(h => h != null).Distinct()
-            .SelectMany(h => h.GetComponentsInChildren<Collider>(true)).ToArray();
+        if (left != clearedLeft || right != clearedRight)
+        {
+            clearedLeft = left;
+            clearedRight = right;
+            weapons = new[] { left, right }.Where(h => h != null).Distinct()
+                .SelectMany(h => h.GetComponentsInChildren<Collider>(true)).ToArray();
+        }
         if (weapons.Length > 0) collision.AvoidWeapons(new WeaponClearance(weapons, .02f * Mathf.Abs(root.lossyScale.x)));
         UmaQualityDiagnostics.End(start);
     }
