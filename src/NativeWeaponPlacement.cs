@@ -40,12 +40,12 @@ internal sealed class NativeWeaponPlacement {
 
     private static bool Supported(Collider c) {
         return c is SphereCollider || c is BoxCollider || c is CapsuleCollider ||
-               (c is MeshCollider && ((MeshCollider)c).convex);
+               (c is MeshCollider mesh && mesh.convex);
     }
     private static readonly System.Reflection.FieldInfo State =
         typeof(DataHandler).GetField("m_gameStateManager", System.Reflection.BindingFlags.Instance |
                                                            System.Reflection.BindingFlags.NonPublic);
-    private bool Placement() {
+    private bool InBattle() {
         DataHandler d = unit.data;
         // A missing private field means placement never runs.
         if (d == null || State == null) return false;
@@ -86,7 +86,7 @@ internal sealed class NativeWeaponPlacement {
         if (unit == null || unit.dead || Time.unscaledTime < retry) return;
         // Throttles to one pass per 0.1 s of unscaled time, so slow motion and pause do not change
         // the rate.
-        retry = Time.unscaledTime + .1f; if (!Placement()) return;
+        retry = Time.unscaledTime + .1f; if (!InBattle()) return;
         // One holdable held in both hands is fitted once with both joints.
         if (left != null && left == right) {
             TryFit(left, new[] { NativeGripAudit.Joint(unit, left, true), NativeGripAudit.Joint(unit, right, false) }, new[] { lp, rp });
@@ -146,7 +146,7 @@ internal sealed class NativeWeaponPlacement {
                 candidates = new[] { ratio };
             }
             foreach (float factor in candidates) {
-                float s = factor; t.localScale = originalScale * s;
+                t.localScale = originalScale * factor;
                 // Each candidate starts from the original position so shifts from earlier
                 // candidates never add up.
                 t.position = originalPosition; rb.position = originalPosition;
@@ -174,7 +174,7 @@ internal sealed class NativeWeaponPlacement {
                 float colliderOverlap = Overlap(weapon);
                 if (WeaponPlacementPolicy.Accept(jointWorld, grip, current, colliderOverlap)) {
                     accepted = true;
-                    Debug.Log("UMA_PHYSICAL_WEAPON_FIT " + unit.unitBlueprint.Entity.Name + " " + held.name + " hands=" + joints.Length + " shift=" + shift.magnitude + " scale=" + s + " joint=" + jointWorld + " grip=" + grip + " overlap=" + current + "->" + colliderOverlap);
+                    Debug.Log("UMA_PHYSICAL_WEAPON_FIT " + unit.unitBlueprint.Entity.Name + " " + held.name + " hands=" + joints.Length + " shift=" + shift.magnitude + " scale=" + factor + " joint=" + jointWorld + " grip=" + grip + " overlap=" + current + "->" + colliderOverlap);
                     return;
                 }
             }
