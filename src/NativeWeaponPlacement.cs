@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using HarmonyLib;
 using Landfall.TABS;
 using UnityEngine;
@@ -18,7 +19,7 @@ internal sealed class NativeWeaponPlacement {
     internal NativeWeaponPlacement(Unit u, Transform r, Transform h, Transform c, Transform i, UmaModelPack p) {
         unit = u; root = r; head = h; chest = c; hip = i;
         // Requires a mesh whose node name starts with "M_Face"; First throws otherwise.
-        UmaModelPack.Mesh f = System.Linq.Enumerable.First(p.Meshes,
+        UmaModelPack.Mesh f = p.Meshes.First(
             m => p.Nodes[m.Node].Name.StartsWith("M_Face", StringComparison.Ordinal));
         var b = new Bounds(UmaVisualTemplate.V(f.Positions, 0), Vector3.zero);
         // Positions are flat x,y,z triples. Vertex 0 seeds the bounds, so the loop starts at index
@@ -27,15 +28,14 @@ internal sealed class NativeWeaponPlacement {
         faceLocal = head.InverseTransformPoint(root.TransformPoint(b.center));
         // Largest half-extent times root scale times 0.88, e.g. 0.1 at scale 2 gives 0.176.
         faceRadius = Mathf.Max(b.extents.x, Mathf.Max(b.extents.y, b.extents.z)) * Mathf.Abs(root.lossyScale.x) * 0.88f;
-        float[] heights = System.Linq.Enumerable.ToArray(System.Linq.Enumerable
-            .SelectMany(System.Linq.Enumerable.Where(p.Meshes, m => m.Skinned),
-                m => System.Linq.Enumerable.Where(m.Positions, (v, k) => k % 3 == 1)));
-        restHeight = (System.Linq.Enumerable.Max(heights) - System.Linq.Enumerable.Min(heights)) * Mathf.Abs(root.lossyScale.y);
+        float[] heights = p.Meshes.Where(m => m.Skinned)
+            .SelectMany(m => m.Positions.Where((v, k) => k % 3 == 1)).ToArray();
+        restHeight = (heights.Max() - heights.Min()) * Mathf.Abs(root.lossyScale.y);
         // Only head, torso and hip bodies count, and only shapes penetration queries accept.
-        bodyColliders = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(u.GetComponentsInChildren<Collider>(true),
+        bodyColliders = u.GetComponentsInChildren<Collider>(true).Where(
             x => x.attachedRigidbody != null &&
                  Array.Exists(new[] { "Head", "Torso", "Hip" }, s => x.attachedRigidbody.name == s) &&
-                 Supported(x)));
+                 Supported(x)).ToArray();
     }
 
     private static bool Supported(Collider c) {
@@ -103,25 +103,25 @@ internal sealed class NativeWeaponPlacement {
         // Each joint sits on the weapon itself and connects to a body inside this unit. The joints
         // are distinct, and the weapon has exactly these joints and a single rigidbody.
         bool graph = rb != null && Array.TrueForAll(joints, j => j.transform == held.transform && j.connectedBody.transform.IsChildOf(unit.transform)) &&
-            System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(joints)) == joints.Length &&
+            joints.Distinct().Count() == joints.Length &&
             held.GetComponents<Joint>().Length == joints.Length && held.GetComponentsInChildren<Rigidbody>(true).Length == 1;
         bool supported = graph && rb.isKinematic && Array.TrueForAll(joints, j => j.connectedBody.isKinematic);
         if (!WeaponPlacementPolicy.Physical(true, supported, graph, joints.Length, 0f, restHeight)) {
             // Not marked as attempted, so it is checked again on a later tick.
             LogOnce(held.name + " waiting for supported kinematic joint graph"); return;
         }
-        Collider[] weapon = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(held.GetComponentsInChildren<Collider>(true),
-            c => c.attachedRigidbody == rb && c.enabled && !c.isTrigger));
+        Collider[] weapon = held.GetComponentsInChildren<Collider>(true).Where(
+            c => c.attachedRigidbody == rb && c.enabled && !c.isTrigger).ToArray();
         if (weapon.Length == 0 || Array.Exists(weapon, c => !Supported(c))) {
             attempted.Add(held); LogOnce(held.name + " unsupported collision shape"); return;
         }
         Transform t = rb.transform; Vector3 originalPosition = t.position, originalScale = t.localScale;
-        Vector3[] old = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(joints, j => j.connectedAnchor));
-        bool[] autoAnchor = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(joints, j => j.autoConfigureConnectedAnchor));
-        Vector3[] desired = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(palms, p => p.position));
+        Vector3[] old = joints.Select(j => j.connectedAnchor).ToArray();
+        bool[] autoAnchor = joints.Select(j => j.autoConfigureConnectedAnchor).ToArray();
+        Vector3[] desired = palms.Select(p => p.position).ToArray();
         // Returns unmarked so the fit is retried once the palms are finite.
         if (Array.Exists(desired, v => !Finite(v))) return;
-        float span = System.Linq.Enumerable.Max(System.Linq.Enumerable.Select(joints, (j, i) => Vector3.Distance(j.transform.TransformPoint(j.anchor), desired[i])));
+        float span = joints.Select((j, i) => Vector3.Distance(j.transform.TransformPoint(j.anchor), desired[i])).Max();
         // Grips already within 1 cm are left alone and never retried.
         if (span < .01f) { attempted.Add(held); return; }
         // Colliders must see the current transforms before penetration and closest-point queries.
@@ -156,8 +156,8 @@ internal sealed class NativeWeaponPlacement {
                 for (int i = 0; i < joints.Length; i++) shift += desired[i] - t.TransformPoint(joints[i].anchor);
                 shift /= joints.Length;
                 if (!Finite(shift) || !WeaponPlacementPolicy.Physical(true, supported, graph, joints.Length, shift.magnitude, restHeight) ||
-                    System.Linq.Enumerable.Max(System.Linq.Enumerable.Select(joints, (j, i) => Vector3.Distance(t.TransformPoint(j.anchor) + shift, desired[i]))) > .01f ||
-                    System.Linq.Enumerable.Max(System.Linq.Enumerable.Select(joints, (j, i) => Vector3.Distance(j.connectedBody.transform.TransformPoint(old[i]), desired[i]))) > restHeight * .8f)
+                    joints.Select((j, i) => Vector3.Distance(t.TransformPoint(j.anchor) + shift, desired[i])).Max() > .01f ||
+                    joints.Select((j, i) => Vector3.Distance(j.connectedBody.transform.TransformPoint(old[i]), desired[i])).Max() > restHeight * .8f)
                     continue;
                 t.position = originalPosition + shift; rb.position = t.position;
                 for (int i = 0; i < joints.Length; i++) {
@@ -169,8 +169,8 @@ internal sealed class NativeWeaponPlacement {
                 }
                 // Moved transforms are synced before measuring the new fit.
                 Physics.SyncTransforms();
-                float jointWorld = System.Linq.Enumerable.Max(joints, j => Vector3.Distance(j.transform.TransformPoint(j.anchor), j.connectedBody.transform.TransformPoint(j.connectedAnchor)));
-                float grip = System.Linq.Enumerable.Max(System.Linq.Enumerable.Select(joints, (j, k) => Vector3.Distance(j.transform.TransformPoint(j.anchor), desired[k])));
+                float jointWorld = joints.Max(j => Vector3.Distance(j.transform.TransformPoint(j.anchor), j.connectedBody.transform.TransformPoint(j.connectedAnchor)));
+                float grip = joints.Select((j, k) => Vector3.Distance(j.transform.TransformPoint(j.anchor), desired[k])).Max();
                 float colliderOverlap = Overlap(weapon);
                 if (WeaponPlacementPolicy.Accept(jointWorld, grip, current, colliderOverlap)) {
                     accepted = true;
