@@ -93,17 +93,17 @@ public static class UmaRoster
 public static class UmaUnitGuide
 {
     /// <summary>
-    /// Chinese is the character's Chinese name and ChineseText is the Chinese advice. English holds
-    /// only advice, because the English name comes from Entry.Name.
+    /// ChineseName is the character's Chinese name; EnglishText and ChineseText are the advice. The
+    /// English name comes from Entry.Name.
     /// </summary>
     public sealed class Guide
     {
-        public readonly string Chinese, English, ChineseText;
+        public readonly string ChineseName, EnglishText, ChineseText;
         /// <summary>
         /// Argument order is Chinese name, English advice, Chinese advice. Swapping the last two
         /// compiles but mixes the languages.
         /// </summary>
-        public Guide(string cn,string en,string zh){Chinese=cn;English=en;ChineseText=zh;}
+        public Guide(string cn,string en,string zh){ChineseName=cn;EnglishText=en;ChineseText=zh;}
     }
 
     /// <summary>
@@ -175,7 +175,7 @@ public static class UmaUnitGuide
         Guide g; if(e==null || !Data.TryGetValue(e.Id,out g)) return "";
         // In Chinese mode the English Name and BaseName are still shown; only the labels and the
         // advice are translated.
-        return chinese ? g.Chinese+" / "+e.Name+"\n对应："+e.BaseName+"   费用："+cost+"\n"+g.ChineseText
-            : e.Name+"\nNative unit: "+e.BaseName+"   Cost: "+cost+"\n"+g.English;
+        return chinese ? g.ChineseName+" / "+e.Name+"\n对应："+e.BaseName+"   费用："+cost+"\n"+g.ChineseText
+            : e.Name+"\nNative unit: "+e.BaseName+"   Cost: "+cost+"\n"+g.EnglishText;
     }
 }
